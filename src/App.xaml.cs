@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RennoNia
+{
+    public partial class App : Application
+    {
+    }
+}
