@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml.Serialization;
+using Xunit;
+
+namespace RennoNia.Tests
+{
+    public class XmlDataTests
+    {
+        /// <summary>
+        /// Runs MainModel.DownloadXmlData and names the event it ends with.
+        /// </summary>
+        private static string DownloadXmlData()
+        {
+            var outcome = new TaskCompletionSource<string>();
+            Action completed = () => outcome.TrySetResult("Completed");
+            Action error = () => outcome.TrySetResult("Error");
+            Action needUpdate = () => outcome.TrySetResult("NeedUpdate");
+            MainModel.DownloadXmlCompleted += completed;
+            MainModel.DownloadXmlError += error;
+            MainModel.DownloadXmlNeedUpdate += needUpdate;
+            try
+            {
+                MainModel.DownloadXmlData();
+                Assert.True(outcome.Task.Wait(TimeSpan.FromSeconds(60)), "no XML event");
+                return outcome.Task.Result;
+            }
+            finally
+            {
+                MainModel.DownloadXmlCompleted -= completed;
+                MainModel.DownloadXmlError -= error;
+                MainModel.DownloadXmlNeedUpdate -= needUpdate;
+            }
+        }
+
+        [Fact]
+        public void DownloadXmlData_ReadsBothServedLists()
+        {
+            using (new StandInServer(Repo.Server))
+            {
+                Assert.Equal("Completed", DownloadXmlData());
+            }
+
+            Assert.Equal(new[] { "LV-7000 SERIES", "LV OPTION CD" }, MainModel.XmlProductList.SeriesList.Select(s => s.SeriesName));
+            Assert.Equal("SS094", MainModel.XmlUrlList["Root", "SS094"].ProductCode);
+            Assert.Null(MainModel.XmlUrlList["Root"].ProductCode);
+        }
+
+        [Fact]
+        public void DownloadXmlData_ListOfANewerMajorVersion_AsksForAnUpdate()
+        {
+            string folder = Repo.NewTempFolder();
+            Directory.CreateDirectory(Path.Combine(folder, "xml"));
+            File.WriteAllText(Path.Combine(folder, "xml", "XmlUrlList.xml"), "<URLList><Version>2.0</Version></URLList>");
+
+            using (new StandInServer(folder))
+            {
+                Assert.Equal("NeedUpdate", DownloadXmlData());
+            }
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void DownloadXmlData_NoServer_RaisesTheError()
+        {
+            StandInServer.PointProgramAt("http://127.0.0.1:" + StandInServer.FreePort());
+
+            Assert.Equal("Error", DownloadXmlData());
+        }
+
+        internal static XmlProduct ServedProduct(string productCode, out XmlSeries series)
+        {
+            using (var file = File.OpenRead(Path.Combine(Repo.Server, "xml", "XmlProductList.xml")))
+            {
+                var list = (XmlProductList)new XmlSerializer(typeof(XmlProductList)).Deserialize(file);
+                series = list.SeriesList.Single(s => s.ProductList.Any(p => p.ProductCode == productCode));
+                return series.ProductList.Single(p => p.ProductCode == productCode);
+            }
+        }
+
+        [Fact]
+        public void SerialNumber_GivesTheProductAndTheLastSuffixNotAboveItsLetter()
+        {
+            XmlSeries series;
+            ServedProduct("SS001", out series);
+
+            XmlProduct product;
+            XmlSuffix suffix;
+            Assert.True(SerialNumber.Verify("lva01xe1234", series, out product, out suffix));
+
+            Assert.Equal("SS001", product.ProductCode);
+            Assert.Equal("D", suffix.SuffixCode);
+        }
+
+        [Theory]
+        [InlineData("LVA01XE123")]
+        [InlineData("LVA01XE1000")]
+        [InlineData("LVZ01XE1234")]
+        [InlineData("LVA01XA1234")]
+        public void SerialNumber_RejectsFormatLastGroupUnknownProductAndLowLetter(string serial)
+        {
+            XmlSeries series;
+            ServedProduct("SS001", out series);
+
+            XmlProduct product;
+            XmlSuffix suffix;
+            Assert.False(SerialNumber.Verify(serial, series, out product, out suffix));
+            Assert.Null(product);
+            Assert.Null(suffix);
+        }
+    }
+}
