@@ -38,6 +38,10 @@ namespace RennoNia
         private bool isOptionCD = false;
 	    private string tempDownloadFolder = "";
 	    /// <summary>
+	    /// Set on the first DownloadSoftware call; a retry downloads into the same folder.
+	    /// </summary>
+	    private string downloadFolder = "";
+	    /// <summary>
 	    /// Sum of the sizes of files completed before the latest retry. It is added to per-file
 	    /// progress.
 	    /// </summary>
@@ -640,7 +644,6 @@ namespace RennoNia
         private void DownloadSoftware(PackageType packageType)
         {
             long tempDownloadSize = 0;
-            string downloadFolder = "";
             if (isFirstDownload)
             {
                 // SS092 gets neither the AutoSetup nor the Root entry. SS094 to SS097 take a Root
