@@ -601,7 +601,7 @@ namespace RennoNia{
                     if(software.XmlSoftware.SoftwareCode == "ManualSetup"){
                         string manualIniPath = targetFolder + "\\" + setupFile + "\\setupfiles.ini";
                         setupFile = software.XmlSoftware.SetupFile;
-                        CreateManualIniFile(manualIniPath, codepage, software.XmlSoftware);
+                        CreateManualIniFile(manualIniPath, codepage, software.XmlSoftwareManual);
                     }
                     if (software.XmlSoftware.SoftwareCode == "OCREngine"){
                         var iniPath = Path.Combine(targetFolder, setupFile);
