@@ -15,8 +15,7 @@ namespace RennoNia.Tests
         /// </summary>
         private static string CreatePackage(string targetFolder, string destination, string productCode, string suffixCode)
         {
-            XmlSeries series;
-            XmlProduct product = XmlDataTests.ServedProduct(productCode, out series);
+            XmlProduct product = XmlDataTests.ServedSeries(productCode).ProductList.Single(p => p.ProductCode == productCode);
             XmlSuffix suffix = product.SuffixList.Single(s => s.SuffixCode == suffixCode);
 
             var outcome = new TaskCompletionSource<string>();

@@ -70,21 +70,22 @@ namespace RennoNia.Tests
             Assert.Equal("Error", DownloadXmlData());
         }
 
-        internal static XmlProduct ServedProduct(string productCode, out XmlSeries series)
+        /// <summary>
+        /// The series of the served product list that holds the product of this code.
+        /// </summary>
+        internal static XmlSeries ServedSeries(string productCode)
         {
             using (var file = File.OpenRead(Path.Combine(Repo.Server, "xml", "XmlProductList.xml")))
             {
                 var list = (XmlProductList)new XmlSerializer(typeof(XmlProductList)).Deserialize(file);
-                series = list.SeriesList.Single(s => s.ProductList.Any(p => p.ProductCode == productCode));
-                return series.ProductList.Single(p => p.ProductCode == productCode);
+                return list.SeriesList.Single(s => s.ProductList.Any(p => p.ProductCode == productCode));
             }
         }
 
         [Fact]
         public void SerialNumber_GivesTheProductAndTheLastSuffixNotAboveItsLetter()
         {
-            XmlSeries series;
-            ServedProduct("SS001", out series);
+            XmlSeries series = ServedSeries("SS001");
 
             XmlProduct product;
             XmlSuffix suffix;
@@ -101,8 +102,7 @@ namespace RennoNia.Tests
         [InlineData("LVA01XA1234")]
         public void SerialNumber_RejectsFormatLastGroupUnknownProductAndLowLetter(string serial)
         {
-            XmlSeries series;
-            ServedProduct("SS001", out series);
+            XmlSeries series = ServedSeries("SS001");
 
             XmlProduct product;
             XmlSuffix suffix;
