@@ -196,10 +196,9 @@ namespace RennoNia{
                                     }
                                 }catch (Exception ex){
                                     WriteLog("<<ERROR>> XML file deserialize failed : " + ex.Message);
-                                    // A parse or version-format failure starts the whole download
-                                    // over from the URL list, while a failed HTTP request only
-                                    // reports DownloadXmlError.
-                                    DownloadXmlData();
+                                    // A parse or version-format failure reports DownloadXmlError,
+                                    // as a failed HTTP request does.
+                                    OnDownloadXmlError();
                                 }
                             }else{
                                 WriteLog("<<ERROR>> XML file download failed");
@@ -218,7 +217,7 @@ namespace RennoNia{
                     OnDownloadXmlError();
                 }catch (Exception ex){
                     WriteLog("<<ERROR>> " + ex.Message);
-                    DownloadXmlData();
+                    OnDownloadXmlError();
                 }
             });
             WriteLog("[END]---" + MethodInfo.GetCurrentMethod().Name);
@@ -249,7 +248,7 @@ namespace RennoNia{
                                 }
                             }catch (Exception ex){
                                 WriteLog("<<ERROR>> XML file deserialize failed : " + ex.Message);
-                                DownloadProductListXml();
+                                OnDownloadXmlError();
                             }
                         }else{
                             WriteLog("<<ERROR>> XML file download failed");
@@ -268,7 +267,7 @@ namespace RennoNia{
                 OnDownloadXmlError();
             }catch (Exception ex){
                 WriteLog("<<ERROR>> " + ex.Message);
-                DownloadProductListXml();
+                OnDownloadXmlError();
             }
         }
 

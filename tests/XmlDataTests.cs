@@ -48,24 +48,33 @@ namespace RennoNia.Tests
             Assert.Null(MainModel.XmlUrlList["Root"].ProductCode);
         }
 
-        [Fact]
-        public void DownloadXmlData_ListOfANewerMajorVersion_AsksForAnUpdate()
+        /// <summary>
+        /// A list given as null is the served one.
+        /// </summary>
+        [Theory]
+        [InlineData("<URLList><Version>2.0</Version></URLList>", null, "NeedUpdate")]
+        [InlineData("<URLList>", null, "Error")]
+        [InlineData(null, "<ProductList>", "Error")]
+        public void DownloadXmlData_NewerOrMalformedList_AsksForAnUpdateOrRaisesTheError(string urlList, string productList, string expected)
         {
             string folder = Repo.NewTempFolder();
             Directory.CreateDirectory(Path.Combine(folder, "xml"));
-            File.WriteAllText(Path.Combine(folder, "xml", "XmlUrlList.xml"), "<URLList><Version>2.0</Version></URLList>");
+            File.WriteAllText(Path.Combine(folder, "xml", "XmlUrlList.xml"), urlList ?? File.ReadAllText(Path.Combine(Repo.Server, "xml", "XmlUrlList.xml")));
+            File.WriteAllText(Path.Combine(folder, "xml", "XmlProductList.xml"), productList ?? File.ReadAllText(Path.Combine(Repo.Server, "xml", "XmlProductList.xml")));
 
             using (new StandInServer(folder))
             {
-                Assert.Equal("NeedUpdate", DownloadXmlData());
+                Assert.Equal(expected, DownloadXmlData());
             }
             Directory.Delete(folder, true);
         }
 
-        [Fact]
-        public void DownloadXmlData_NoServer_RaisesTheError()
+        [Theory]
+        [InlineData("http://127.0.0.1:{0}")]
+        [InlineData("not a URL")]
+        public void DownloadXmlData_NoServerOrAnInvalidUrl_RaisesTheError(string serverUrl)
         {
-            StandInServer.PointProgramAt("http://127.0.0.1:" + StandInServer.FreePort());
+            StandInServer.PointProgramAt(string.Format(serverUrl, StandInServer.FreePort()));
 
             Assert.Equal("Error", DownloadXmlData());
         }
