@@ -489,11 +489,12 @@ namespace RennoNia{
                             startInfo.Arguments = "dir \"" + targetFolder + "\" -dr LorvolinDir -cg SampleGroup -out \"" + targetFolder + "\\WiX\\SampleGroup.wxs\" -gg -var var.dir";
                             startInfo.RedirectStandardOutput = true;
                             process = Process.Start(startInfo);
+                            // Only standard output is redirected. It is read to its end before the
+                            // wait, so a tool that writes more than the pipe holds is not blocked,
+                            // and it is the exception text when the tool fails.
+                            string result = process.StandardOutput.ReadToEnd();
                             process.WaitForExit();
-                            // Only standard output is redirected, and it is read only when the
-                            // tool fails, as the exception text.
                             if (process.ExitCode != 0){
-                                string result = process.StandardOutput.ReadToEnd();
                                 throw new WiXException(result);
                             }
 
@@ -517,9 +518,9 @@ namespace RennoNia{
                                                   "\" -out \"" + targetFolder + "\\WiX\\\\\" -dcode=" + IniManager["IniData", "CodePage"] + 
                                                   " -dname=\"" + MsiName.Replace("\"", "") + "\"";
                             process = Process.Start(startInfo);
+                            result = process.StandardOutput.ReadToEnd();
                             process.WaitForExit();
                             if (process.ExitCode != 0){
-                                string result = process.StandardOutput.ReadToEnd();
                                 throw new WiXException(result);
                             }
                             if (CreateSfx != null){
@@ -529,6 +530,7 @@ namespace RennoNia{
                             startInfo.FileName = appDir + @"\..\Common\WiX\light.exe";
                             startInfo.Arguments = "\"" + targetFolder + "\\WiX\\*wixobj\" -spdb -o \"" + downloadPath + "\"";
                             process = Process.Start(startInfo);
+                            result = process.StandardOutput.ReadToEnd();
                             process.WaitForExit();
 
                             // This 100 is raised before light's exit code is checked, so a failed
@@ -538,7 +540,6 @@ namespace RennoNia{
                             }
 
                             if (process.ExitCode != 0){
-                                string result = process.StandardOutput.ReadToEnd();
                                 throw new WiXException(result);
                             }
                             break;
