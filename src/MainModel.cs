@@ -488,14 +488,15 @@ namespace RennoNia{
                             // from -ddir below.
                             startInfo.Arguments = "dir \"" + targetFolder + "\" -dr LorvolinDir -cg SampleGroup -out \"" + targetFolder + "\\WiX\\SampleGroup.wxs\" -gg -var var.dir";
                             startInfo.RedirectStandardOutput = true;
-                            process = Process.Start(startInfo);
-                            // Only standard output is redirected. It is read to its end before the
-                            // wait, so a tool that writes more than the pipe holds is not blocked,
-                            // and it is the exception text when the tool fails.
-                            string result = process.StandardOutput.ReadToEnd();
-                            process.WaitForExit();
-                            if (process.ExitCode != 0){
-                                throw new WiXException(result);
+                            using (process = Process.Start(startInfo)){
+                                // Only standard output is redirected. It is read to its end before the
+                                // wait, so a tool that writes more than the pipe holds is not blocked,
+                                // and it is the exception text when the tool fails.
+                                string result = process.StandardOutput.ReadToEnd();
+                                process.WaitForExit();
+                                if (process.ExitCode != 0){
+                                    throw new WiXException(result);
+                                }
                             }
 
                             // The MSI steps report fixed progress: 30 after heat, 50 after candle,
@@ -517,11 +518,12 @@ namespace RennoNia{
                                                   " \"" + targetFolder + "\\WiX\\*.wxs\" -ddir=\"" + targetFolder + 
                                                   "\" -out \"" + targetFolder + "\\WiX\\\\\" -dcode=" + IniManager["IniData", "CodePage"] + 
                                                   " -dname=\"" + MsiName.Replace("\"", "") + "\"";
-                            process = Process.Start(startInfo);
-                            result = process.StandardOutput.ReadToEnd();
-                            process.WaitForExit();
-                            if (process.ExitCode != 0){
-                                throw new WiXException(result);
+                            using (process = Process.Start(startInfo)){
+                                string result = process.StandardOutput.ReadToEnd();
+                                process.WaitForExit();
+                                if (process.ExitCode != 0){
+                                    throw new WiXException(result);
+                                }
                             }
                             if (CreateSfx != null){
                                 CreateSfx(50);
@@ -529,18 +531,19 @@ namespace RennoNia{
 
                             startInfo.FileName = appDir + @"\..\Common\WiX\light.exe";
                             startInfo.Arguments = "\"" + targetFolder + "\\WiX\\*wixobj\" -spdb -o \"" + downloadPath + "\"";
-                            process = Process.Start(startInfo);
-                            result = process.StandardOutput.ReadToEnd();
-                            process.WaitForExit();
+                            using (process = Process.Start(startInfo)){
+                                string result = process.StandardOutput.ReadToEnd();
+                                process.WaitForExit();
 
-                            // This 100 is raised before light's exit code is checked, so a failed
-                            // link reports 100 before the error.
-                            if (CreateSfx != null){
-                                CreateSfx(100);
-                            }
+                                // This 100 is raised before light's exit code is checked, so a failed
+                                // link reports 100 before the error.
+                                if (CreateSfx != null){
+                                    CreateSfx(100);
+                                }
 
-                            if (process.ExitCode != 0){
-                                throw new WiXException(result);
+                                if (process.ExitCode != 0){
+                                    throw new WiXException(result);
+                                }
                             }
                             break;
                     }
