@@ -114,8 +114,8 @@ namespace RennoNia
 
         private bool ProductFilter(object sender)
         {
-            // Only the filter text is upper-cased; Contains is an ordinal, case-sensitive match
-            // against the series name as stored, and an empty filter text matches every item.
+            // Both the filter text and the series name are upper-cased, so the match ignores case,
+            // and an empty filter text matches every item.
             Product item = sender as Product;
 
             if (item == null)
@@ -124,7 +124,7 @@ namespace RennoNia
             }
 
             // フィルダ文字列がseriesNameに含まれている
-            if (item.SeriesName.Contains(FilterText.ToUpper()))
+            if (item.SeriesName.ToUpper().Contains(FilterText.ToUpper()))
             {
                 return true;
             }
