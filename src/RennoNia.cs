@@ -612,10 +612,9 @@ namespace RennoNia
         {
             if (urlList != null && product != null && suffix != null)
             {
-                // The whole view model is replaced, not updated in place. If any argument is null,
-                // the current list stays. The handlers attached in the constructor were added to
-                // the items of the list created there.
-                SoftwareList = new SoftwareViewModel(urlList, product, suffix);
+                // The items are refilled in place, so the handlers attached in the constructor stay
+                // on them. If any argument is null, the current list stays.
+                SoftwareList.SetProperties(urlList, product, suffix);
             }
         }
 
