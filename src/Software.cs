@@ -210,6 +210,13 @@ namespace RennoNia
 
         public void SetProperties(XmlSoftware source, IniManager iniData)
         {
+            // As in the overload above, a missing entry becomes a hidden placeholder.
+            if (source == null)
+            {
+                SetProperties();
+                return;
+            }
+
             IsDownloaded = true;
             IsEnabled = true;
             Visibility = Visibility.Visible;
@@ -254,6 +261,19 @@ namespace RennoNia
             XmlSoftware manualSource,
             IniManager iniData)
         {
+            // As in the overload above, the whole manual entry is hidden if either lookup failed.
+            if (manualSetupSource == null || manualSource == null)
+            {
+                SetProperties();
+                return;
+            }
+
+            IsDownloaded = true;
+            IsEnabled = true;
+            Visibility = Visibility.Visible;
+            Status = DownloadStatus.WillBeDownloaded;
+            Icon = "";
+
             // The localized texts are keyed by the manual's code, not the setup's code.
             Name = iniData["SoftwareList", manualSource.SoftwareCode];
             Size = long.Parse(manualSetupSource.Size) + long.Parse(manualSource.Size);
