@@ -18,7 +18,11 @@ namespace RennoNia
                 new PropertyMetadata("",
                     (d, e) =>
                     {
-                        (d as CheckBoxWithDescription).Description = (string)e.NewValue;
+                        var element = d as CheckBoxWithDescription;
+                        if (element != null)
+                        {
+                            element.Description = (string)e.NewValue;
+                        }
                     }
                     )
                 );

@@ -18,7 +18,11 @@ namespace RennoNia
                 new PropertyMetadata("",
                     (d, e) =>
                     {
-                        (d as TextBlockWithDescription).Description = (string)e.NewValue;
+                        var element = d as TextBlockWithDescription;
+                        if (element != null)
+                        {
+                            element.Description = (string)e.NewValue;
+                        }
                     }
                     )
                 );
