@@ -93,6 +93,8 @@ namespace RennoNia
             DoubleAnimationUsingKeyFrames anim
                 = new DoubleAnimationUsingKeyFrames();
             anim.RepeatBehavior = RepeatBehavior.Forever;
+            // A cycle lasts one step past the last key time, so the last step is shown too.
+            anim.Duration = TimeSpan.FromMilliseconds(noOfCircles * 80);
 
             for (int thePoint = 0; thePoint < (noOfCircles); thePoint++)
             {
