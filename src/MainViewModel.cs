@@ -765,9 +765,9 @@ namespace RennoNia
                 DownloadPage.VisibilityStep1 = Visibility.Visible;
                 DownloadPage.VisibilityStep2 = Visibility.Hidden;
                 // Counts only the items the user chose, leaving out the AutoSetup and Root entries
-                // and, for MSI, the WiX entry. Example: three chosen items plus AutoSetup, Root
-                // and WiX make 6 entries, and 6 - 2 - 1 = 3.
-                DownloadPage.DownloadNumber = DownloadPage.DownloadSoftwareList.Count - 2;
+                // (which SS092 does not get) and, for MSI, the WiX entry. Example: three chosen
+                // items plus AutoSetup, Root and WiX make 6 entries, and 6 - 2 - 1 = 3.
+                DownloadPage.DownloadNumber = DownloadPage.DownloadSoftwareList.Count - (product.ProductCode != "SS092" ? 2 : 0);
                 if (packageType==PackageType.Msi)
                 {
                     DownloadPage.DownloadNumber = DownloadPage.DownloadNumber - 1;
