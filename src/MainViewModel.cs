@@ -105,7 +105,7 @@ namespace RennoNia
                 // only when the wizard allows Next for the current text.
                 _View.serialTextBox.KeyDown += (s, e) =>
                     {
-                        if (e.Key == System.Windows.Input.Key.Return || e.Key == System.Windows.Input.Key.Return)
+                        if (e.Key == System.Windows.Input.Key.Return)
                         {
                             InputSerialPage.SerialNumber = _View.serialTextBox.Text;
                             Wizard.SetProperty(InputSerialPage);
@@ -776,7 +776,7 @@ namespace RennoNia
                 // denominator.
                 foreach (Software software in DownloadPage.DownloadSoftwareList)
                 {
-                    DownloadPage.Size += (long) software.Size;
+                    DownloadPage.Size += software.Size;
                 }
 
                 // On a file access error the user goes back to the list page that was used.
@@ -831,9 +831,9 @@ namespace RennoNia
                                                                }
                                                                // tempDownloadSize is a local of the first call
                                                                // only. These handlers live on in its closure, so on
-                                                               // a retry the handler at 710 reads the total
-                                                               // gathered during that first call.
-                                                               tempDownloadSize += (long) software.Size;
+                                                               // a retry the DownloadFileError handler reads the
+                                                               // total gathered during that first call.
+                                                               tempDownloadSize += software.Size;
                                                            };
 
                 MainModel.DownloadFileError += () =>
