@@ -113,20 +113,20 @@ namespace RennoNia
                         }
                     };
 
-                //  Add TextBoxWithDescription
-                _View.textBoxIcp.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxMiniDriver.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxTwain.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxIsis.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxMcd.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxIdrEngine.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxOcrEngine.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxUserUtility.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxScanButton.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxExportImportTool.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxManual.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxPageManager.MouseEnter += OnMouseOverTextBlock;
-                _View.textBoxBizCard.MouseEnter += OnMouseOverTextBlock;
+                //  Add TextBlockWithDescription
+                _View.textBlockIcp.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockMiniDriver.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockTwain.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockIsis.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockMcd.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockIdrEngine.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockOcrEngine.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockUserUtility.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockScanButton.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockExportImportTool.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockManual.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockPageManager.MouseEnter += OnMouseOverTextBlock;
+                _View.textBlockBizCard.MouseEnter += OnMouseOverTextBlock;
                 //  Add CheckBoxWithDescription
                 _View.checkBoxIcp.MouseEnter += OnMouseOverCheckBox;
                 _View.checkBoxMiniDriver.MouseEnter += OnMouseOverCheckBox;
