@@ -15,11 +15,11 @@ namespace RennoNia
     public class SoftwareViewModel
     {
         #region プロパティ・メンバ変数
-        // ダウンロード開始～ダンロード終了(または中断)までの
-        // downloadNumber と donwloadSize
+        // ダウンロード開始～ダウンロード終了(または中断)までの
+        // downloadNumber と downloadSize
 
         public int DownloadNumber { get; set; }
-        public int DonwloadSize { get; set; }
+        public int DownloadSize { get; set; }
 
         /// <summary>
         /// One entry per software kind. Each is always non-null, because the parameterless
