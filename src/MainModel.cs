@@ -206,8 +206,7 @@ namespace RennoNia{
                             }
                         };
 
-                        string downloadUrl = "";
-                        downloadUrl = Properties.Settings.Default.ServerUrl + "/xml/XmlUrlList.xml";
+                        string downloadUrl = Properties.Settings.Default.ServerUrl + "/xml/XmlUrlList.xml";
 
                         WriteLog("Download XMLUrlList");
                         httpManager.OpenReadAsync(new Uri(downloadUrl));
@@ -256,8 +255,7 @@ namespace RennoNia{
                         }
                     };
 
-                    string downloadUrl = "";
-                    downloadUrl = Properties.Settings.Default.ServerUrl + "/xml/XmlProductList.xml";
+                    string downloadUrl = Properties.Settings.Default.ServerUrl + "/xml/XmlProductList.xml";
 
                     WriteLog("Download XMLProductList");
                     httpManager.OpenReadAsync(new Uri(downloadUrl));
@@ -319,27 +317,26 @@ namespace RennoNia{
         /// a pool thread. Outcomes arrive only as CreatePackageCompleted or CreatePackageError,
         /// never as an exception to the caller.
         /// </summary>
-        public static void CreatePackage(string targetFolder, string destinateFolder, XmlProduct product, XmlSuffix suffix, PackageType packageType, bool isOptionCD = false){
+        public static void CreatePackage(string targetFolder, string destinationFolder, XmlProduct product, XmlSuffix suffix, PackageType packageType, bool isOptionCD = false){
             WriteLog(MethodInfo.GetCurrentMethod().Name);
 
-            string date = System.DateTime.Now.ToString("MMdd_HHmmss");
-            string extention = "";
+            string extension = "";
             switch (packageType){
-                case PackageType.Exe: extention = ".exe"; break;
-                case PackageType.Msi: extention = ".msi"; break;
-                default: extention = ".exe"; break;
+                case PackageType.Exe: extension = ".exe"; break;
+                case PackageType.Msi: extension = ".msi"; break;
+                default: extension = ".exe"; break;
             }
-            string defaultFileName = "ScanSoftSetup_" + product.ProductName.Trim() + extention;
-            string downloadPath = Path.Combine(destinateFolder, defaultFileName);
+            string defaultFileName = "ScanSoftSetup_" + product.ProductName.Trim() + extension;
+            string downloadPath = Path.Combine(destinationFolder, defaultFileName);
             // If "ScanSoftSetup_X.exe" exists, the next tries are "ScanSoftSetup_X_001.exe",
             // "_002" and so on. The number is padded to three digits and simply grows past 999.
             int i = 1;
             while (File.Exists(downloadPath)){
-                defaultFileName = "ScanSoftSetup_" + product.ProductName.Trim() + string.Format("_{0:000}", i) + extention;
-                downloadPath = Path.Combine(destinateFolder, defaultFileName);
+                defaultFileName = "ScanSoftSetup_" + product.ProductName.Trim() + string.Format("_{0:000}", i) + extension;
+                downloadPath = Path.Combine(destinationFolder, defaultFileName);
                 i++;
             }
-            string exeToGenerate = destinateFolder + "\\" + defaultFileName;
+            string exeToGenerate = destinationFolder + "\\" + defaultFileName;
 
             try{
                 if (!isOptionCD){
@@ -369,11 +366,7 @@ namespace RennoNia{
                         CreateSetupIniFile(wixIni, codepage, targetSoftwareList, silent);
                     }
 
-                    bool msi = false;
-                    if (packageType == PackageType.Msi){
-                        msi = true;
-                    }
-                    CreateInstallerIniFile(setupIniPath, targetFolder, codepage, downloadList, product, suffix, NoNetwork, msi);
+                    CreateInstallerIniFile(setupIniPath, targetFolder, codepage, downloadList, product, suffix, NoNetwork, packageType == PackageType.Msi);
                 }else{
                     //OptionCD
                     WriteLog("OptionCD selected!  Model : " + product.ProductName);
@@ -477,7 +470,7 @@ namespace RennoNia{
                             string appDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd('\\');
 
                             ProcessStartInfo startInfo = new ProcessStartInfo();
-                            Process process = new Process();
+                            Process process;
                             startInfo.CreateNoWindow = true;
                             startInfo.UseShellExecute = false;
 
@@ -573,12 +566,9 @@ namespace RennoNia{
                     return;
                 }
 
-                EventHandler handler = (s, e) =>{
-                    if (CreatePackageCompleted != null){
-                        CreatePackageCompleted(exeToGenerate);
-                    }
-                };
-                if (handler != null) { handler(null, null); }
+                if (CreatePackageCompleted != null){
+                    CreatePackageCompleted(exeToGenerate);
+                }
             }, null);
         }
 
@@ -750,8 +740,7 @@ namespace RennoNia{
         /// </summary>
         /// <param name="log">ログNO + 移動項目 + ログ本文</param>
         public static void WriteLog(string log = ""){
-            string outputMessage = "";
-            outputMessage = System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff") + " " + log;
+            string outputMessage = System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff") + " " + log;
 
             try{
                 using (StreamWriter sw = new StreamWriter(logPath, true)){
@@ -773,7 +762,7 @@ namespace RennoNia{
         static extern ExecutionState SetThreadExecutionState(ExecutionState esFlags);
         #endregion
 
-        #region Inform event fucntions
+        #region Inform event functions
         private static void OnDownloadXmlCompleted() {
             if (DownloadXmlCompleted != null) {
                 DownloadXmlCompleted();
