@@ -20,7 +20,7 @@ namespace RennoNia
         {
             get
             {
-                Dictionary<string, string> keyValue = new Dictionary<string, string>();
+                Dictionary<string, string> keyValue;
             
                 string value;
                 if (this._iniData.TryGetValue(section, out keyValue) && 
@@ -90,7 +90,7 @@ namespace RennoNia
         /// <summary>
         /// INIファイルを読み込み、セクションごとの辞書に格納します。
         /// </summary>
-        /// <param name="filePath"> File Absolutrly Path.</param>
+        /// <param name="filePath"> Absolute file path.</param>
         /// <param name="encode"> file encoding. example)UTF-8(65001) or Shift_JIS(932).</param>
         private void ReadIniFile(string filePath,
             System.Text.Encoding encode = null)
@@ -109,8 +109,7 @@ namespace RennoNia
 
             foreach (string lineRaw in contents)
             {
-                string line = "";
-                line = lineRaw;
+                string line = lineRaw;
 
                 //セクション行
                 if (line.StartsWith("["))
@@ -151,17 +150,17 @@ namespace RennoNia
         /// </summary>
         private string RemoveComment(string line)
         {
-            string removeRresult = line;
+            string removeResult = line;
 
-            //Index of ";" pisition
+            //Index of ";" position
             int commentPos = line.IndexOf(";");
 
             if (commentPos != -1)
             {
-                removeRresult = line.Substring(0, commentPos);
+                removeResult = line.Substring(0, commentPos);
             }
 
-            return removeRresult;
+            return removeResult;
         }
 
         /// <summary>
