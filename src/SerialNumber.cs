@@ -18,20 +18,20 @@ namespace RennoNia
         public static bool Verify(string serial, XmlSeries series,
                  out XmlProduct product, out XmlSuffix suffix)
         {
-            var productRe = new System.Text.RegularExpressions.Regex(
+            var productRe = new Regex(
                    @"^([0-9A-Za-z]{3})[0-9][1-9xyzXYZ][A-Za-z]([A-Za-z])([1-9]\d{3})$");
 
-            System.Text.RegularExpressions.Match productReMatch = productRe.Match(serial);
+            Match productReMatch = productRe.Match(serial);
 
             if (productReMatch.Success)
             {
                 string productID = productReMatch.Groups[1].Value.ToUpper();
                 string suffixCode = productReMatch.Groups[2].Value.ToUpper();
-                string productMonth = productReMatch.Groups[3].Value;
+                string lastFourDigits = productReMatch.Groups[3].Value;
 
                 // The pattern already limits this group to 1000 through 9999; this check rejects
                 // the lowest value as well.
-                if (productMonth == "1000")
+                if (lastFourDigits == "1000")
                 {
                     product = null;
                     suffix = null;
@@ -49,15 +49,15 @@ namespace RennoNia
                     // Takes the last suffix, in list order, whose code is not above the serial's
                     // letter. Example: serial "abc5xQd1234" gives ID "ABC" and letter "D"; with
                     // suffixes A, C and F, the matches are A and C, and C is returned.
-                    var suffixs =
+                    var suffixes =
                         from s in product.SuffixList
                         where
                          s.SuffixCode.ToUpper().CompareTo(suffixCode.ToUpper()) <= 0
                         select s;
 
-                    if (suffixs.Count() > 0)
+                    if (suffixes.Count() > 0)
                     {
-                        suffix = suffixs.Last();
+                        suffix = suffixes.Last();
                         return true;
                     }
                 }
