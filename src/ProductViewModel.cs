@@ -86,16 +86,16 @@ namespace RennoNia
         #region メソッド
         public void SetProperties(XmlProductList source)
         {
-            List<XmlSeries> XmlSeriesList = new List<XmlSeries>();
+            List<XmlSeries> xmlSeriesList = new List<XmlSeries>();
 
             foreach (XmlSeries series in source.SeriesList)
             {
-                XmlSeriesList.Add(series);
+                xmlSeriesList.Add(series);
             }
 
             // String.Compare is culture-sensitive, so the order follows the current culture's
             // rules rather than raw character codes.
-            XmlSeriesList.Sort(
+            xmlSeriesList.Sort(
                 delegate(XmlSeries item1, XmlSeries item2)
                 {
                     return String.Compare(item1.SeriesName, item2.SeriesName);
@@ -106,7 +106,7 @@ namespace RennoNia
             // its filter stay attached to the same instance.
             ProductList.Clear();
 
-            foreach (XmlSeries series in XmlSeriesList)
+            foreach (XmlSeries series in xmlSeriesList)
             {
                 ProductList.Add(new Product(series));
             }
