@@ -1,9 +1,3 @@
-using System;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Media;
-using System.Windows.Shapes;
-
 namespace RennoNia 
 {
     using System;
