@@ -92,17 +92,17 @@ namespace RennoNia
         /// <summary>
         /// These two handlers decide which list page follows SelectSoftwarePage.
         /// </summary>
-        private void RadioButton_Checked(object sender, RoutedEventArgs e)
+        private void AllRadioButton_Checked(object sender, RoutedEventArgs e)
         {
             this.SelectSoftwarePage.NextPage = this.SoftwareListAllPage;
         }
 
-        private void RadioButton_Checked_1(object sender, RoutedEventArgs e)
+        private void CustomRadioButton_Checked(object sender, RoutedEventArgs e)
         {
             this.SelectSoftwarePage.NextPage = this.SoftwareListCustomPage;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void BrowseButton_Click(object sender, RoutedEventArgs e)
         {
             var dialog = new FolderBrowserDialog();
 
@@ -122,7 +122,7 @@ namespace RennoNia
             dialog.Dispose();
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void ClearMiniDriverButton_Click(object sender, RoutedEventArgs e)
         {
             ((MainViewModel)this.DataContext).SoftwareListPage.SoftwareList.MiniDriver.IsDownloaded = false;
         }
